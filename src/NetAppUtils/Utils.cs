@@ -54,14 +54,14 @@ namespace NetAppUtils {
           var builder = new StringBuilder();
           builder.AppendFormat("Date {0} \n", DateTime.Now);
           builder.AppendFormat("=========================================== \n");
-          builder.AppendFormat(text);
+          builder.Append(text);
           builder.AppendFormat("=========================================== \n");
           File.AppendAllText(path, builder.ToString());
         } else {
           var builder = new StringBuilder();
           builder.AppendFormat("Date {0} \n", DateTime.Now);
           builder.AppendFormat("=========================================== \n");
-          builder.AppendFormat(text);
+          builder.Append(text);
           builder.AppendFormat("=========================================== \n");
           File.WriteAllText(path, builder.ToString());
         }

@@ -49,11 +49,11 @@ namespace NetAppUtils.Tests {
     [Fact]
     public void WriteDebugCreatesThenAppends() {
       var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-      Utils.WriteDebug(file, "first\n");
-      Utils.WriteDebug(file, "second\n");
+      Utils.WriteDebug(file, "first {0}\n");
+      Utils.WriteDebug(file, "second {x}\n");
       var text = File.ReadAllText(file);
-      Assert.Contains("first", text);
-      Assert.Contains("second", text);
+      Assert.Contains("first {0}", text);
+      Assert.Contains("second {x}", text);
     }
 
     [Fact]
