@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Xml;
 using NetApp.Manage;
 using Paessler.Config;
 using Paessler.Logging;
@@ -33,7 +32,6 @@ namespace NetAppUtils {
     }
 
     public static SensorSetting findCounterHistory(string path, string fileName) {
-      new XmlDocument();
       if (Directory.Exists(path) && File.Exists(path + fileName + ".xml")) {
         return new SensorSetting(path, fileName);
       } else {
